@@ -125,7 +125,7 @@ namespace EvsaRia.Gameplay.Debuffs
             // Example: baseline 10 and multiplier 0.6 give max 6. Current health is not kept as a
             // ratio of the old maximum.
             var targetMaxHealth = baselineMaxHealth * healthState.MaxHealthMultiplier;
-            health.ConfigureHealth(targetMaxHealth, preserveCurrentRatio: false);
+            health.ConfigureHealth(targetMaxHealth, resetCurrentHealth: false);
         }
 
         private void CacheReferences()
