@@ -126,8 +126,6 @@ namespace UnityEngine
             return Axis(1, yDegrees) * Axis(0, xDegrees) * Axis(2, zDegrees);
         }
 
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
         public Vector3 eulerAngles
@@ -157,8 +155,6 @@ namespace UnityEngine
             Quaternion result = q * new Quaternion(v.x, v.y, v.z, 0f) * Inverse(q);
             return new Vector3(result.x, result.y, result.z);
         }
-
-        public override string ToString() => eulerAngles.ToString();
 
         private static Quaternion Axis(int axis, float degrees)
         {

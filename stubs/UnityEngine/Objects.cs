@@ -104,11 +104,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         [SerializeField] internal bool activeSelfFlag = true;
 
-        public GameObject()
-            : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;

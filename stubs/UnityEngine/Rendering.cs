@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: renderers, meshes, materials, shaders and text meshes. Their
-// values are kept for the scripts to read back; nothing is drawn.
+// Stand-in for the Unity engine: renderers, meshes, materials, shaders and text meshes. Nothing is
+// drawn: what the scripts read back is kept, the rest is accepted and dropped.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -49,9 +49,9 @@ namespace UnityEngine
         public bool receiveShadows { get; set; }
         public LightProbeUsage lightProbeUsage { get; set; }
         public ReflectionProbeUsage reflectionProbeUsage { get; set; }
-        public MaterialPropertyBlock propertyBlock { get; private set; }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => propertyBlock = properties;
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+        }
     }
 
     public sealed class MeshRenderer : Renderer
@@ -65,15 +65,18 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        public Vector3[] vertices { get; private set; }
-        public int[] triangles { get; private set; }
+        public void SetVertices(Vector3[] inVertices)
+        {
+        }
 
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
         public void SetUVs(int channel, Vector2[] uvs)
         {
         }
 
-        public void SetTriangles(int[] inTriangles, int submesh) => triangles = inTriangles;
+        public void SetTriangles(int[] inTriangles, int submesh)
+        {
+        }
+
         public void RecalculateBounds()
         {
         }
@@ -107,10 +110,7 @@ namespace UnityEngine
     {
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
-
-        public Shader shader { get; }
     }
 
     public sealed class MaterialPropertyBlock

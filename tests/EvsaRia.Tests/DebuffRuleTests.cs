@@ -75,12 +75,12 @@ namespace EvsaRia.Tests
         {
             GameObject body = Spawn("Body", Vector2.zero, typeof(Health), typeof(EnemyAimInput), typeof(TopDownAimController), typeof(ProjectileWeaponController), typeof(DebuffController));
             body.GetComponent<ProjectileWeaponController>().ConfigureWeapon(ArenaScene.Weapon(null, 1f, 4f, 1, 0f, 10f, 1f));
-            DebuffController controller = body.GetComponent<DebuffController>();
-            controller.ActivateDebuff(Debuff(1,
+            body.GetComponent<Health>().ApplyDamage(2f);
+            body.GetComponent<DebuffController>().ActivateDebuff(Debuff(1,
                 (DebuffStat.AimAngleOffsetDegrees, 90f),
                 (DebuffStat.FireRateMultiplier, 0.5f),
                 (DebuffStat.SpreadAngleAdd, 10f),
-                (DebuffStat.MaxHealthMultiplier, 0.5f),
+                (DebuffStat.MaxHealthMultiplier, 0.9f),
                 (DebuffStat.SelfDamageAmount, 1f),
                 (DebuffStat.SelfDamageInterval, 0.5f)));
 
@@ -91,8 +91,8 @@ namespace EvsaRia.Tests
             ProjectileWeaponContext shot = body.GetComponent<ProjectileWeaponController>().ResolveWeaponContext(Vector2.zero, Vector2.right);
             Assert.Equal(2f, shot.Stats.FireRate);
             Assert.Equal(10f, shot.Stats.SpreadAngle);
-            Assert.Equal(5f, body.GetComponent<Health>().MaxHealth);
-            Assert.Equal(3f, body.GetComponent<Health>().CurrentHealth);
+            Assert.Equal(9f, body.GetComponent<Health>().MaxHealth, 3);
+            Assert.Equal(6f, body.GetComponent<Health>().CurrentHealth);
         }
 
         private static DebuffDefinition Debuff(int maxStacks, params (DebuffStat Stat, float Magnitude)[] effects)
