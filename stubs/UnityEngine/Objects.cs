@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 61
     }
 
@@ -90,13 +89,9 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static implicit operator bool(Object obj) => obj != null;
-
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && isDestroyed);
 
         public override int GetHashCode() => instanceId;
-
-        public override string ToString() => name;
     }
 
     public sealed class GameObject : Object
@@ -119,7 +114,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => !isDestroyed && activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Scene scene => new Scene(!isDestroyed);
 

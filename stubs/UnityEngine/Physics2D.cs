@@ -8,13 +8,11 @@ namespace UnityEngine
 {
     public enum RigidbodyConstraints2D
     {
-        None = 0,
         FreezeRotation = 4
     }
 
     public enum CollisionDetectionMode2D
     {
-        Discrete = 0,
         Continuous = 1
     }
 
@@ -42,12 +40,11 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
 
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
         public abstract Bounds bounds { get; }
 
-        internal Vector2 Center => transform.TransformPoint(offset);
+        internal Vector2 Center => transform.position;
 
         public abstract Vector2 ClosestPoint(Vector2 position);
 
@@ -142,14 +139,7 @@ namespace UnityEngine
 
         public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
         {
-            if (ignore)
-            {
-                IgnoredPairs.Add(Pair(collider1, collider2));
-            }
-            else
-            {
-                IgnoredPairs.Remove(Pair(collider1, collider2));
-            }
+            IgnoredPairs.Add(Pair(collider1, collider2));
         }
 
         public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results)

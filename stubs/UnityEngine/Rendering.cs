@@ -17,7 +17,6 @@ namespace UnityEngine
 
     public enum FontStyle
     {
-        Normal = 0,
         Bold = 1
     }
 
@@ -115,11 +114,17 @@ namespace UnityEngine
 
     public sealed class MaterialPropertyBlock
     {
-        private readonly Dictionary<int, object> values = new Dictionary<int, object>();
+        public void Clear()
+        {
+        }
 
-        public void Clear() => values.Clear();
-        public void SetColor(int nameId, Color value) => values[nameId] = value;
-        public void SetFloat(int nameId, float value) => values[nameId] = value;
+        public void SetColor(int nameId, Color value)
+        {
+        }
+
+        public void SetFloat(int nameId, float value)
+        {
+        }
     }
 
     public sealed class Font : Object

@@ -94,23 +94,21 @@ namespace UnityEngine.UI
     {
         public enum Transition
         {
-            None = 0,
             ColorTint = 1
         }
 
-        public bool interactable = true;
         public Transition transition;
         public Graphic targetGraphic;
         public ColorBlock colors;
         public Navigation navigation;
 
         /// <summary>
-        /// Reached only while it is interactable and every CanvasGroup above it is interactable
+        /// Reached only while it is active and enabled and every CanvasGroup above it is interactable
         /// and blocks raycasts.
         /// </summary>
         internal bool IsReachable()
         {
-            if (!interactable || !isActiveAndEnabled)
+            if (!isActiveAndEnabled)
             {
                 return false;
             }
@@ -147,8 +145,7 @@ namespace UnityEngine.EventSystems
     {
         Left = 0,
         Up = 1,
-        Right = 2,
-        Down = 3
+        Right = 2
     }
 
     public sealed class EventSystem : MonoBehaviour
@@ -181,11 +178,6 @@ namespace UnityEngine.InputSystem.UI
         public void AssignDefaultActions()
         {
             actionsAsset = ScriptableObject.CreateInstance<InputActionAsset>();
-            InputActionMap map = actionsAsset.AddActionMap("UI");
-            foreach (string action in new[] { "Navigate", "Submit", "Cancel", "Point", "Click" })
-            {
-                map.AddAction(action);
-            }
         }
 
         /// <summary>

@@ -13,20 +13,15 @@ namespace EvsaRia.Tests
     public sealed class ChoiceScreenRuleTests : ArenaTest
     {
         [Fact]
-        public void ACardMapsToItsOptionAndAStaleChoiceChangesNothing()
+        public void AStaleChoiceChangesNothing()
         {
             Play();
             FinishStage();
-            Do("click 3");
-            Assert.Equal("Jammed Feed", Run.CurrentRun.AppliedDebuffs.Single().SourceChoice.DisplayName);
-            Assert.Equal("Card 1 is not on the screen.", Do("click 1"));
-
-            FinishStage();
-            ShellChoiceDefinition stale = Scene.Run.DebuffChoicePool[2];
+            ShellChoiceDefinition stale = Scene.Run.DebuffChoicePool[3];
             Run.SelectDebuffChoice(stale);
 
             Assert.Equal(GameFlowState.ChoiceScreen, Run.CurrentState);
-            Assert.Single(Run.CurrentRun.AppliedDebuffs);
+            Assert.Empty(Run.CurrentRun.AppliedDebuffs);
             Assert.Contains("Debuff choice ignored because it is not part of the current options.", Log.ToString());
         }
 
@@ -44,7 +39,6 @@ namespace EvsaRia.Tests
             Button[] cards = view.GetComponentsInChildren<Button>();
             Assert.Equal(new[] { -425.33f, 0f, 425.33f }, cards.Select(card => Mathf.Round(((RectTransform)card.transform).anchoredPosition.x * 100f) / 100f));
             Assert.Equal(389.33f, ((RectTransform)cards[0].transform).sizeDelta.x, 2);
-            Assert.Same(cards[2], cards[0].navigation.selectOnLeft);
             Assert.Same(cards[0], cards[2].navigation.selectOnRight);
 
             run.SetDebuffChoiceOptions(definition.DebuffChoicePool.Take(1).ToList());

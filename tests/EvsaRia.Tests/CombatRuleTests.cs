@@ -56,7 +56,7 @@ namespace EvsaRia.Tests
         }
 
         [Fact]
-        public void AProjectileHitsTheFirstDamageablePiercesWithTheFlagAndNeverHitsItsOwner()
+        public void AProjectileHitsTheFirstDamageablePiercesWithTheFlagNeverHitsItsOwnerAndExpires()
         {
             Health owner = Spawn("Owner", Vector2.zero, typeof(CircleCollider2D), typeof(Health)).GetComponent<Health>();
             Health near = Spawn("Near", new Vector2(2f, 0f), typeof(CircleCollider2D), typeof(Health)).GetComponent<Health>();
@@ -71,6 +71,9 @@ namespace EvsaRia.Tests
             Assert.Equal(9f, far.CurrentHealth);
             Assert.True(plain == null);
             Assert.True(piercing != null);
+
+            EngineHost.RunFrames(280);
+            Assert.True(piercing == null);
         }
 
         private static Projectile Shoot(Health owner, ProjectileBehaviorFlags flags)

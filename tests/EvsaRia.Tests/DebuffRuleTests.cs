@@ -5,6 +5,7 @@ using EvsaRia.Gameplay.Aim;
 using EvsaRia.Gameplay.Combat;
 using EvsaRia.Gameplay.Debuffs;
 using EvsaRia.Gameplay.Enemies;
+using EvsaRia.Gameplay.Movement;
 using UnityEngine;
 using Xunit;
 using static EvsaRia.Arena.SerializedFields;
@@ -71,13 +72,17 @@ namespace EvsaRia.Tests
         }
 
         [Fact]
-        public void TheSnapshotReachesAimWeaponAndHealth()
+        public void TheSnapshotReachesMovementAimWeaponAndHealth()
         {
-            GameObject body = Spawn("Body", Vector2.zero, typeof(Health), typeof(EnemyAimInput), typeof(TopDownAimController), typeof(ProjectileWeaponController), typeof(DebuffController));
+            GameObject body = Spawn("Body", Vector2.zero, typeof(Health), typeof(EnemyAimInput), typeof(TopDownAimController), typeof(ProjectileWeaponController),
+                typeof(Rigidbody2D), typeof(EnemyMoveInput), typeof(TopDownMovementController), typeof(DebuffController));
             body.GetComponent<ProjectileWeaponController>().ConfigureWeapon(ArenaScene.Weapon(null, 1f, 4f, 1, 0f, 10f, 1f));
             body.GetComponent<Health>().ApplyDamage(2f);
             body.GetComponent<DebuffController>().ActivateDebuff(Debuff(1,
                 (DebuffStat.AimAngleOffsetDegrees, 90f),
+                (DebuffStat.AimResponsivenessMultiplier, 0.5f),
+                (DebuffStat.AimOffsetDegrees, -90f),
+                (DebuffStat.InputDropChance, 1f),
                 (DebuffStat.FireRateMultiplier, 0.5f),
                 (DebuffStat.SpreadAngleAdd, 10f),
                 (DebuffStat.MaxHealthMultiplier, 0.9f),
@@ -85,10 +90,17 @@ namespace EvsaRia.Tests
                 (DebuffStat.SelfDamageInterval, 0.5f)));
 
             body.GetComponent<EnemyAimInput>().SetAimWorldPosition(new Vector2(5f, 0f));
+            body.GetComponent<EnemyMoveInput>().SetMoveVector(Vector2.right);
             EngineHost.RunFrames(65);
 
-            Assert.True(body.GetComponent<TopDownAimController>().AimDirection == new Vector2(0f, 1f));
-            ProjectileWeaponContext shot = body.GetComponent<ProjectileWeaponController>().ResolveWeaponContext(Vector2.zero, Vector2.right);
+            TopDownAimController aim = body.GetComponent<TopDownAimController>();
+            Assert.True(aim.AimDirection == new Vector2(0f, 1f));
+            Assert.True(body.GetComponent<Rigidbody2D>().linearVelocity == Vector2.zero);
+            body.GetComponent<EnemyAimInput>().SetAimWorldPosition(new Vector2(0f, 5f));
+            EngineHost.RunFrames(1);
+            Assert.InRange(aim.AimDirection.x, -0.5f, -0.01f);
+            ProjectileWeaponContext shot = body.GetComponent<ProjectileWeaponController>().ResolveWeaponContext(Vector2.zero, new Vector2(0f, 1f));
+            Assert.True(shot.AimDirection == Vector2.right);
             Assert.Equal(2f, shot.Stats.FireRate);
             Assert.Equal(10f, shot.Stats.SpreadAngle);
             Assert.Equal(9f, body.GetComponent<Health>().MaxHealth, 3);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using EvsaRia.Arena;
 using EvsaRia.Gameplay.Aim;
@@ -72,13 +73,18 @@ namespace EvsaRia.Tests
         public void TelemetryLabelsAreStableAndFollowTheirFourLayouts()
         {
             Regex layouts = new Regex("^(TRK|LCK|HOST|SCAN|SIG|CV|BOX|ID)(-[0-9]{2}[ARXVKNQZ]|:[0-9A-F]{2}[ARXVKNQZ]|/[ARXVKNQZ][0-9]{2}|_[0-9]{2}[ARXVKNQZ][0-9])$");
+            HashSet<string> layoutsSeen = new HashSet<string>();
             for (int seed = -300; seed < 300; seed += 7)
             {
                 for (int sequence = 0; sequence < 6; sequence++)
                 {
-                    Assert.Matches(layouts, EnemyVisionOverlay.BuildTelemetryLabel(seed, sequence));
+                    Match label = layouts.Match(EnemyVisionOverlay.BuildTelemetryLabel(seed, sequence));
+                    Assert.True(label.Success);
+                    layoutsSeen.Add(label.Groups[2].Value.Substring(0, 1));
                 }
             }
+
+            Assert.Equal(4, layoutsSeen.Count);
 
             Assert.Equal(EnemyVisionOverlay.BuildTelemetryLabel(12345, 3), EnemyVisionOverlay.BuildTelemetryLabel(12345, 3));
             Assert.NotEqual(EnemyVisionOverlay.BuildTelemetryLabel(12345, 3), EnemyVisionOverlay.BuildTelemetryLabel(12345, 4));

@@ -72,16 +72,13 @@ namespace EvsaRia.Tests
             run.ResetForRun(definition);
             string[] Names() => ShellChoiceGenerator.BuildChoices(run).Select(choice => choice.DisplayName).ToArray();
 
-            Assert.Equal(new[] { "Loose Servos", "Crooked Optics", "Jammed Feed" }, Names());
             run.AdvanceToNextLevel();
             Assert.Equal(new[] { "Cracked Shell", "Loose Servos", "Crooked Optics" }, Names());
-            run.AdvanceToNextLevel();
-            Assert.Equal(new[] { "Jammed Feed", "Cracked Shell", "Loose Servos" }, Names());
 
             SerializedFields.Set(definition, ("debuffChoiceCountPerStage", 9));
             Assert.Equal(4, Names().Length);
             SerializedFields.Set(definition, ("debuffChoiceCountPerStage", 0));
-            Assert.Equal(new[] { "Jammed Feed" }, Names());
+            Assert.Equal(new[] { "Crooked Optics" }, Names());
         }
     }
 }

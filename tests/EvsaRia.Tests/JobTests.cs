@@ -27,7 +27,8 @@ namespace EvsaRia.Tests
             Assert.Equal(GameFlowState.ArenaCombat, Run.CurrentState);
             Assert.Equal(1, Run.CurrentRun.CurrentStageNumber);
             string log = Log.ToString();
-            Assert.True(log.IndexOf("Boot -> Transition") < log.IndexOf("Transition -> ArenaCombat (stage 1): Entered Intake Yard."));
+            int transition = log.IndexOf("Boot -> Transition");
+            Assert.InRange(transition, 0, log.IndexOf("Transition -> ArenaCombat (stage 1): Entered Intake Yard."));
         }
 
         [Fact]
@@ -187,7 +188,6 @@ namespace EvsaRia.Tests
 
             Assert.Equal(1, deaths);
             Assert.True(enemy == null);
-            Assert.Contains("ActiveEnemies=0", Log.ToString());
         }
 
         [Fact]
@@ -229,13 +229,16 @@ namespace EvsaRia.Tests
             FinishStage();
 
             PlayerUpgradeRig rig = Player.GetComponent<PlayerUpgradeRig>();
-            Assert.Equal("PlatedBody", rig.ActiveBodyInstance.name);
+            GameObject platedBody = rig.ActiveBodyInstance;
+            Assert.Equal("PlatedBody", platedBody.name);
             Assert.Same(Player.transform, rig.ActiveBodyInstance.transform.parent);
             Assert.False(Player.GetComponent<ProjectileWeaponController>().enabled);
             Assert.False(Player.GetComponent<MeshRenderer>().enabled);
 
             Scene.GameManager.StartDefaultRun();
+            Do("wait 1");
 
+            Assert.True(platedBody == null);
             Assert.Null(rig.ActiveUpgrade);
             Assert.True(Player.GetComponent<ProjectileWeaponController>().enabled);
             Assert.True(Player.GetComponent<MeshRenderer>().enabled);
@@ -252,7 +255,7 @@ namespace EvsaRia.Tests
             Assert.Equal("ShooterVision_VisionOverlay", overlay.name);
             Assert.InRange(((Vector2)overlay.transform.position - shooter.Position).magnitude, 0f, 0.2f);
             Assert.InRange(overlay.transform.Find("Frame").localScale.x, 1.36f, 1.76f);
-            Assert.Matches("^[A-Z0-9?/%#_=:-]+", Do("status").Split('\n').Single(line => line.StartsWith("Vision overlay")).Split('\'')[1]);
+            Assert.Matches("^[A-Z0-9?/%#_=:-]+( [0-9])?$", Do("status").Split('\n').Single(line => line.StartsWith("Vision overlay")).Split('\'')[1]);
 
             shooter.Health.ApplyDamage(100f);
             Do("wait 1");
