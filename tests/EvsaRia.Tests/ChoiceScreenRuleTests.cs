@@ -1,5 +1,4 @@
 using System.Linq;
-using EvsaRia.Arena;
 using EvsaRia.Core.Data;
 using EvsaRia.Core.Flow;
 using EvsaRia.Core.Managers;

@@ -2,7 +2,6 @@ using System.Linq;
 using EvsaRia.Arena;
 using EvsaRia.Core.Data;
 using EvsaRia.Core.Flow;
-using EvsaRia.Core.Managers;
 using EvsaRia.Gameplay.Aim;
 using EvsaRia.Gameplay.Arena;
 using EvsaRia.Gameplay.Cameras;
