@@ -45,6 +45,24 @@ namespace EvsaRia.Tests
         }
 
         [Fact]
+        public void AReplacedExitOpensOnlyWhenTheRoomHasCleared()
+        {
+            ArenaRoomController room = Room();
+            ArenaExitTrigger openExit = Spawn("OpenExit", Vector2.zero, typeof(BoxCollider2D)).AddComponent<ArenaExitTrigger>();
+            openExit.SetAvailable(true);
+            room.SetExitTrigger(openExit);
+            Assert.False(openExit.IsAvailable);
+
+            SerializedFields.Set(room, ("allowClearWithoutEnemies", true));
+            room.BeginCombat();
+            ArenaExitTrigger lateExit = Spawn("LateExit", Vector2.zero, typeof(BoxCollider2D)).AddComponent<ArenaExitTrigger>();
+            room.SetExitTrigger(lateExit);
+
+            Assert.True(lateExit.IsAvailable);
+            Assert.True(room.CurrentProgress.IsExitAvailable);
+        }
+
+        [Fact]
         public void TheExitReportsThePlayerOncePerOpening()
         {
             ArenaExitTrigger exit = Room().ExitTrigger;

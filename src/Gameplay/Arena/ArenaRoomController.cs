@@ -126,9 +126,11 @@ namespace EvsaRia.Gameplay.Arena
                 return;
             }
 
-            // Closes the old trigger before swapping, so a replaced exit is not left open.
+            // Closes the old trigger before swapping, so a replaced exit is not left open, and
+            // opens the new one only if the room has already cleared.
             exitTrigger?.SetAvailable(false);
             exitTrigger = nextExitTrigger;
+            exitTrigger?.SetAvailable(isCleared);
             BindExitTrigger();
             PublishProgress();
         }

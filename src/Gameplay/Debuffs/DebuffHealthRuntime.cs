@@ -15,6 +15,7 @@ namespace EvsaRia.Gameplay.Debuffs
         [SerializeField, Min(0f)] private float baselineMaxHealth = 10f;
 
         private float selfDamageTimer;
+        private float appliedMaxHealthMultiplier = 1f;
 
         private void Awake()
         {
@@ -96,7 +97,9 @@ namespace EvsaRia.Gameplay.Debuffs
             CacheReferences();
             if (health != null)
             {
-                baselineMaxHealth = health.MaxHealth;
+                // The multiplier this component already applied is divided out, so it is not
+                // applied twice; a maximum scaled to zero keeps the old baseline.
+                baselineMaxHealth = appliedMaxHealthMultiplier > 0f ? health.MaxHealth / appliedMaxHealthMultiplier : baselineMaxHealth;
                 RefreshFromController();
             }
         }
@@ -126,6 +129,7 @@ namespace EvsaRia.Gameplay.Debuffs
             // ratio of the old maximum.
             var targetMaxHealth = baselineMaxHealth * healthState.MaxHealthMultiplier;
             health.ConfigureHealth(targetMaxHealth, resetCurrentHealth: false);
+            appliedMaxHealthMultiplier = healthState.MaxHealthMultiplier;
         }
 
         private void CacheReferences()

@@ -64,11 +64,11 @@ namespace EvsaRia.Gameplay.Movement
 
         private void Update()
         {
-            // Retries the lookup each frame until the asset or action exists, reporting no
-            // movement meanwhile.
+            // Retries the lookup, and the enable, each frame until the asset or action exists,
+            // reporting no movement meanwhile.
             if (moveAction == null)
             {
-                moveAction = FindMoveAction();
+                OnEnable();
                 moveVector = Vector2.zero;
                 return;
             }
