@@ -325,7 +325,7 @@ namespace EvsaRia.Gameplay.Combat
             Damage = Mathf.Max(0f, damage);
             // Lifetime has a floor of 0.05 seconds, so a zero value still lets the shot exist for
             // a few frames.
-            Lifetime = Mathf.Max(0.05f, lifetime);
+            Lifetime = Mathf.Max(ProjectileWeaponStats.MinProjectileLifetime, lifetime);
             OwnerRoot = ownerRoot;
             Instigator = instigator;
             Source = source;

@@ -165,7 +165,7 @@ namespace EvsaRia.Gameplay.Debuffs
             DebuffActivationSource activationSource = DebuffActivationSource.Runtime,
             ShellChoiceDefinition sourceChoice = null,
             int appliedAfterStageIndex = -1,
-            float durationSeconds = -1f,
+            float durationSeconds = ActiveDebuffInstance.PersistentDurationSeconds,
             DebuffSeverityTier? severityOverride = null)
         {
             if (definition == null)
@@ -231,12 +231,12 @@ namespace EvsaRia.Gameplay.Debuffs
         /// </summary>
         public void SynchronizeWithRun(RunData runData)
         {
-            var removedAny = ClearRunSelectionDebuffs();
+            var anyChanged = ClearRunSelectionDebuffs();
             // With no run or no run definition, run debuffs are only cleared, and events fire only
             // if something was actually removed.
             if (runData == null || runData.RunDefinition == null)
             {
-                if (removedAny)
+                if (anyChanged)
                 {
                     RebuildSnapshot();
                     RaiseChangeEvents();
@@ -254,18 +254,17 @@ namespace EvsaRia.Gameplay.Debuffs
                     continue;
                 }
 
-                // Despite the name, removedAny now means "anything changed", so a pure add also
-                // triggers a rebuild. Duplicate choices add stacks up to MaxStacks.
-                removedAny |= TryAddActiveDebuff(
+                // A pure add also triggers a rebuild. Duplicate choices add stacks up to MaxStacks.
+                anyChanged |= TryAddActiveDebuff(
                     debuffDefinition,
                     DebuffActivationSource.RunSelection,
                     appliedDebuffChoice.SourceChoice,
                     appliedDebuffChoice.AppliedAfterStageIndex,
-                    -1f,
+                    ActiveDebuffInstance.PersistentDurationSeconds,
                     debuffDefinition.SeverityTier);
             }
 
-            if (removedAny)
+            if (anyChanged)
             {
                 RebuildSnapshot();
                 RaiseChangeEvents();
