@@ -27,7 +27,7 @@ namespace EvsaRia.Gameplay.Aim
         public Vector2 RawAimDirection => rawAimDirection;
         public Vector2 AimDirection => aimDirection;
         public Vector2 CursorWorldPosition => cursorWorldPosition;
-        public Vector2 AimOriginPosition => aimOrigin != null ? (Vector2)aimOrigin.position : (Vector2)transform.position;
+        public Vector2 AimOriginPosition => aimOrigin != null ? aimOrigin.position : transform.position;
         public Transform ModifierSourceRoot => modifierSourceRoot != null ? modifierSourceRoot : transform;
 
         private void Reset()
@@ -146,8 +146,7 @@ namespace EvsaRia.Gameplay.Aim
 
             // Projects at the origin's depth, so the cursor lands on the plane of the character
             // for perspective cameras too.
-            Vector3 worldPoint = camera.ScreenToWorldPoint(new Vector3(screenPosition.x, screenPosition.y, screenAnchor.z));
-            worldPosition = worldPoint;
+            worldPosition = camera.ScreenToWorldPoint(new Vector3(screenPosition.x, screenPosition.y, screenAnchor.z));
             return true;
         }
 

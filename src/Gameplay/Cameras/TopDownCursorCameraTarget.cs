@@ -168,7 +168,7 @@ namespace EvsaRia.Gameplay.Cameras
                 return;
             }
 
-            transform.position = new Vector3(playerTarget.position.x, playerTarget.position.y, playerTarget.position.z);
+            transform.position = playerTarget.position;
         }
     }
 }
