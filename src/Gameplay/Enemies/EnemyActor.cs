@@ -88,9 +88,8 @@ namespace EvsaRia.Gameplay.Enemies
 
             if (health != null)
             {
-                // The true flag is passed along with the max health; its effect is defined by
-                // Health.
-                health.ConfigureHealth(definition.MaxHealth, true);
+                // The enemy starts at the definition's full health.
+                health.ConfigureHealth(definition.MaxHealth, resetCurrentHealth: true);
             }
 
             if (movementController != null)
